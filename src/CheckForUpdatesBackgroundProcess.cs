@@ -1301,7 +1301,7 @@ namespace NGCheckForUpdates
                             }
                         }
                     }
-                    else if (Update_Type == AvailableUpdateType.Plugins_Only)
+                    else if (Update_Type == AvailableUpdateType.Plugins_Only || Update_Type == AvailableUpdateType.Plugins_Only_Partially)
                     {
                         List<ScannerPlugInVersion> CombinedPluginList = new List<ScannerPlugInVersion>();
                         CombinedPluginList.AddRange(webUpdates.NewPlugins);
@@ -1329,8 +1329,7 @@ namespace NGCheckForUpdates
                     }
                     else
                     {
-                        // Every other type lands here, including Plugins_Only_Partially, which
-                        // therefore shows the No_Updates screen.
+                        // Every other type, such as No_Updates, lands here.
                         SetUpdateStates(UpdateStates.No_Updates, 0, "");
                     }
                     // Reached for every completion except the hand-off from utility to plug-in

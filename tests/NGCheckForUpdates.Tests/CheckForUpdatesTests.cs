@@ -226,6 +226,18 @@ namespace NGCheckForUpdates.Tests
         }
 
         [Fact]
+        public void RunOpenedWithCorruptedPlugInsInstallsTheOthers()
+        {
+            WebUpdates updates = Updates(null, PlugIn("Good"));
+            updates.CorruptedPlugins.Add(CorruptedPlugIn("Earlier"));
+            CheckForUpdatesBackgroundProcess screen = Open(updates);
+            Run(screen);
+
+            Assert.Equal(NGCheckForUpdatesRes.PlugInSUpdatedPartiallySuc_Message, screen.UpdateStatusMessage);
+            Assert.True(IsInstalled("Good"));
+        }
+
+        [Fact]
         public void DownloadProgressShowsSizesAndTimeRemaining()
         {
             CheckForUpdatesBackgroundProcess screen = Open(Updates(null, PlugIn("A", 3000)));
