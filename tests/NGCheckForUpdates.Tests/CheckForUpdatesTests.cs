@@ -174,8 +174,7 @@ namespace NGCheckForUpdates.Tests
 
             Assert.StartsWith(NGCheckForUpdatesRes.PlugInSUpdatedSuc_Message, screen.UpdateStatusMessage);
             Assert.True(IsInstalled("A") && IsInstalled("B"));
-            WaitFor(() => File.Exists(manager.HistoryFile));
-            Assert.Contains("\"Name\":\"B\"", File.ReadAllText(manager.HistoryFile));
+            WaitFor(() => File.Exists(manager.HistoryFile) && File.ReadAllText(manager.HistoryFile).Contains("\"Name\":\"B\""));
         }
 
         [Fact]
