@@ -1530,11 +1530,15 @@ namespace NGCheckForUpdates
                                 SetUpdateStates(UpdateStates.Util_Plugin_Install_Util, 100, "");
                                 System.Threading.Thread.Sleep(500);
                                 SetUpdateStates(UpdateStates.Util_Plugin_Install_Plugin, 0, "");
+                                // InstallPlugInUpdates adds the install handlers again. Removing
+                                // them first keeps each attached once, so each plug-in install
+                                // event reaches this method once.
+                                NGEvents.GetManager().InstallUpdateEvent -= chkUpdateInstallEventHandler;
+                                NGEvents.GetManager().InstallUpdatesProgressEvent -= chkUpdateInstallProgressEventHandler;
                                 InstallPlugInUpdates();
                             }
-                            // Returns without removing the install handlers, so the plug-in
-                            // install's events reach this same method. When the combined list is
-                            // empty, nothing is installed and the handlers stay attached.
+                            // When the combined list is empty, nothing is installed and the
+                            // handlers stay attached.
                             return;
                         }
                         else if (CurrentState == ChekcForUpdatesFlowState.InstallingPlugInUpdates)

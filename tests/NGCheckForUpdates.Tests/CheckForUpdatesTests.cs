@@ -225,6 +225,19 @@ namespace NGCheckForUpdates.Tests
         }
 
         [Fact]
+        public void UtilityWithACorruptedPlugInEndsPartiallyOnce()
+        {
+            CheckForUpdatesBackgroundProcess screen = Open(Updates(Utility(), PlugIn("Good"), CorruptedPlugIn("Bad")));
+            Run(screen);
+            // A second handling of the install event would show the install screen again, then
+            // the partial-success screen and a second history line, within a second.
+            Thread.Sleep(1500);
+
+            Assert.Equal(NGCheckForUpdatesRes.PlugInSUpdatedPartiallySuc_Message, screen.UpdateStatusMessage);
+            Assert.Single(File.ReadAllLines(manager.HistoryFile));
+        }
+
+        [Fact]
         public void RunOpenedWithCorruptedPlugInsInstallsTheOthers()
         {
             WebUpdates updates = Updates(null, PlugIn("Good"));
