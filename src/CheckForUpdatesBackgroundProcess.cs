@@ -1501,10 +1501,13 @@ namespace NGCheckForUpdates
                     modifyWebUpdatesWithCorruptedPlugins(ref webUpdates);
                 }
 
-                // Reclassification happens before the state switch below. Whenever new plug-ins
-                // remain alongside corrupted ones, the run finishes as Plugins_Only_Partially,
-                // whatever type it started as, including Utility_And_Plugins.
-                if (webUpdates.NewPlugins.Count > 0
+                // Reclassification happens before the state switch below, but not after the
+                // utility install, so that a run opened with corrupted plug-ins still goes on to
+                // install its plug-ins. Whenever new plug-ins remain alongside corrupted ones, the
+                // run finishes as Plugins_Only_Partially, whatever type it started as, including
+                // Utility_And_Plugins.
+                if (CurrentState != ChekcForUpdatesFlowState.InstallingAppUpdates
+                   && webUpdates.NewPlugins.Count > 0
                    && webUpdates.CorruptedPlugins.Count > 0)
                 {
                     Update_Type = AvailableUpdateType.Plugins_Only_Partially;

@@ -247,6 +247,12 @@ namespace NGCheckForUpdates.Tests
 
             Assert.Equal(NGCheckForUpdatesRes.PlugInSUpdatedPartiallySuc_Message, screen.UpdateStatusMessage);
             Assert.True(IsInstalled("Good"));
+
+            // With a utility update, the plug-ins are installed after the utility.
+            WebUpdates withUtility = Updates(Utility(), PlugIn("Other"));
+            withUtility.CorruptedPlugins.Add(CorruptedPlugIn("Earlier"));
+            Run(Open(withUtility));
+            Assert.True(IsInstalled("Other"));
         }
 
         [Fact]
