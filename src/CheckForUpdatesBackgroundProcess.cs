@@ -445,10 +445,10 @@ namespace NGCheckForUpdates
         private void OnCheckForUpdatesInstallError(object sender, EventArgs e)
         {
             modifyWebUpdatesWithCorruptedPlugins(ref webUpdates);
-            // Corrupted plug-ins are removed from NewPlugins first, so this test sees only the
-            // plug-ins still to install. When some remain and others were corrupted, the run is
-            // reported as partially complete instead of as an install error.
-            if (webUpdates.NewPlugins.Count > 0
+            // Corrupted plug-ins are removed from NewPlugins and PluginUpdates first, so this test
+            // sees only the plug-ins still to install. When some remain and others were corrupted,
+            // the run is reported as partially complete instead of as an install error.
+            if ((webUpdates.NewPlugins.Count > 0 || webUpdates.PluginUpdates.Count > 0)
                && webUpdates.CorruptedPlugins.Count > 0)
             {
                 SetUpdateStates(UpdateStates.Plugins_Only_Complete_partially, 0, "");
@@ -1503,11 +1503,11 @@ namespace NGCheckForUpdates
 
                 // Reclassification happens before the state switch below, but not after the
                 // utility install, so that a run opened with corrupted plug-ins still goes on to
-                // install its plug-ins. Whenever new plug-ins remain alongside corrupted ones, the
-                // run finishes as Plugins_Only_Partially, whatever type it started as, including
+                // install its plug-ins. Whenever plug-ins remain alongside corrupted ones, the run
+                // finishes as Plugins_Only_Partially, whatever type it started as, including
                 // Utility_And_Plugins.
                 if (CurrentState != ChekcForUpdatesFlowState.InstallingAppUpdates
-                   && webUpdates.NewPlugins.Count > 0
+                   && (webUpdates.NewPlugins.Count > 0 || webUpdates.PluginUpdates.Count > 0)
                    && webUpdates.CorruptedPlugins.Count > 0)
                 {
                     Update_Type = AvailableUpdateType.Plugins_Only_Partially;
@@ -1639,15 +1639,16 @@ namespace NGCheckForUpdates
         }
 
         /// <summary>
-        /// Removes every corrupted entry from NewPlugins and records the list as CorruptedPlugins;
-        /// PluginUpdates is left untouched. It does nothing while CorruptedPlugInsList is null. The
-        /// parameter shadows the field of the same name.
+        /// Removes every corrupted entry from NewPlugins and PluginUpdates and records the list as
+        /// CorruptedPlugins. It does nothing while CorruptedPlugInsList is null. The parameter
+        /// shadows the field of the same name.
         /// </summary>
         private void modifyWebUpdatesWithCorruptedPlugins(ref WebUpdates webUpdates)
         {
             if (CorruptedPlugInsList != null)
             {
                 webUpdates.NewPlugins.RemoveAll(isCorruptedPlugin);
+                webUpdates.PluginUpdates.RemoveAll(isCorruptedPlugin);
                 // CorruptedPlugins and CorruptedPlugInsList now refer to the same list instance.
                 webUpdates.CorruptedPlugins = CorruptedPlugInsList;
             }

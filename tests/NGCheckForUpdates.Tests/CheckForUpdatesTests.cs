@@ -222,6 +222,13 @@ namespace NGCheckForUpdates.Tests
             Assert.Equal(NGCheckForUpdatesRes.PlugInSUpdatedPartiallySuc_Message, screen.UpdateStatusMessage);
             Assert.True(IsInstalled("Good"));
             Assert.False(Directory.Exists(Path.Combine(manager.PlugInsFolder, "Bad")));
+
+            // The same holds for updates of installed plug-ins.
+            WebUpdates plugInUpdates = new WebUpdates();
+            plugInUpdates.PluginUpdates.AddRange(new[] { PlugIn("Newer"), CorruptedPlugIn("Broken") });
+            CheckForUpdatesBackgroundProcess updating = Open(plugInUpdates);
+            Run(updating);
+            Assert.Equal(NGCheckForUpdatesRes.PlugInSUpdatedPartiallySuc_Message, updating.UpdateStatusMessage);
         }
 
         [Fact]
