@@ -321,7 +321,7 @@ namespace NGCheckForUpdates
         /// The phase in progress. Download and install events carry no phase, so the handlers use
         /// this to tell utility events from plug-in events.
         /// </summary>
-        private enum ChekcForUpdatesFlowState
+        private enum CheckForUpdatesFlowState
         {
             Idle,
             DownloadingAppUpdates,
@@ -371,7 +371,7 @@ namespace NGCheckForUpdates
         }
 
      
-        private ChekcForUpdatesFlowState CurrentState;
+        private CheckForUpdatesFlowState CurrentState;
 
         /// <summary>
         /// Only a non-null updateInfo sets anything up. With null, the handler fields stay null,
@@ -384,7 +384,7 @@ namespace NGCheckForUpdates
                 ApplicationManager.GetManager().IsC4URunning = false;
                 ErrorOccured = false;
                 UpdateInfo = updateInfo;
-                CurrentState = ChekcForUpdatesFlowState.Idle;
+                CurrentState = CheckForUpdatesFlowState.Idle;
                 chkUpdateWebDownloadEventHandler = new EventHandler<WebDownloadStatusEventArgs>(OnWebDownloadEvent);
                 chkUpdateWebDownloadProgressEventHandler = new EventHandler<WebDownloadProgressEventArgs>(OnWebDownloadProgressEvent);
                 chkUpdateInstallEventHandler = new EventHandler<InstallUpdateEventArgs>(OnInstallUpdateEvent);
@@ -473,7 +473,7 @@ namespace NGCheckForUpdates
 
             if (CombinedPluginList.Count > 0)
             {
-                CurrentState = ChekcForUpdatesFlowState.DownloadingPlugInUpdates;
+                CurrentState = CheckForUpdatesFlowState.DownloadingPlugInUpdates;
                 ApplicationManager.DownloadPlugInsAsync(CombinedPluginList);
             }
         }
@@ -1210,7 +1210,7 @@ namespace NGCheckForUpdates
         /// </summary>
         public void InstallAppUpdates()
         {
-            CurrentState = ChekcForUpdatesFlowState.InstallingAppUpdates;
+            CurrentState = CheckForUpdatesFlowState.InstallingAppUpdates;
             ApplicationManager ApplicationManager = ApplicationManager.GetManager();
             NGEvents.GetManager().InstallUpdateEvent += chkUpdateInstallEventHandler;
             NGEvents.GetManager().InstallUpdatesProgressEvent += chkUpdateInstallProgressEventHandler;
@@ -1223,7 +1223,7 @@ namespace NGCheckForUpdates
         /// </summary>
         public void InstallPlugInUpdates()
         {
-            CurrentState = ChekcForUpdatesFlowState.InstallingPlugInUpdates;
+            CurrentState = CheckForUpdatesFlowState.InstallingPlugInUpdates;
             ApplicationManager ApplicationManager = ApplicationManager.GetManager();
             NGEvents.GetManager().InstallUpdateEvent += chkUpdateInstallEventHandler;
             NGEvents.GetManager().InstallUpdatesProgressEvent += chkUpdateInstallProgressEventHandler;
@@ -1248,7 +1248,7 @@ namespace NGCheckForUpdates
                 {
                     if (Update_Type == AvailableUpdateType.Utility_And_Plugins)
                     {
-                        if (CurrentState == ChekcForUpdatesFlowState.DownloadingAppUpdates)
+                        if (CurrentState == CheckForUpdatesFlowState.DownloadingAppUpdates)
                         {
                             List<ScannerPlugInVersion> CombinedPluginList = new List<ScannerPlugInVersion>();
                             CombinedPluginList.AddRange(webUpdates.NewPlugins);
@@ -1256,14 +1256,14 @@ namespace NGCheckForUpdates
                             if (CombinedPluginList.Count > 0)
                             {
                                 SetUpdateStates(UpdateStates.Util_Plugin_Download_Plugin, 0, "");
-                                CurrentState = ChekcForUpdatesFlowState.DownloadingPlugInUpdates;
+                                CurrentState = CheckForUpdatesFlowState.DownloadingPlugInUpdates;
                                 ApplicationManager.DownloadPlugInsAsync(CombinedPluginList);
                                 // Returns before the handler removal at the end of this branch, so
                                 // the plug-in download's events reach this same handler.
                                 return;
                             }
                         }
-                        else if (CurrentState == ChekcForUpdatesFlowState.DownloadingPlugInUpdates &&
+                        else if (CurrentState == CheckForUpdatesFlowState.DownloadingPlugInUpdates &&
                             webUpdates.ApplicationUpdates.Count > 0)
                         {
                             // AppDownloadErrorOccured is set by an earlier utility download error.
@@ -1344,7 +1344,7 @@ namespace NGCheckForUpdates
                     // A utility download error is neither gated by ErrorOccured nor sets it. It
                     // sets AppDownloadErrorOccured instead, which blocks the utility install if a
                     // later completion arrives.
-                    if (CurrentState == ChekcForUpdatesFlowState.DownloadingAppUpdates)
+                    if (CurrentState == CheckForUpdatesFlowState.DownloadingAppUpdates)
                     {
                         System.Threading.Thread.Sleep(3000);
                         SetUpdateStates(UpdateStates.Error_Install_Updates, 0, "");
@@ -1480,7 +1480,7 @@ namespace NGCheckForUpdates
             }
             else
             {
-                CurrentState = ChekcForUpdatesFlowState.Complete;
+                CurrentState = CheckForUpdatesFlowState.Complete;
             }
         }
 
@@ -1506,7 +1506,7 @@ namespace NGCheckForUpdates
                 // install its plug-ins. Whenever plug-ins remain alongside corrupted ones, the run
                 // finishes as Plugins_Only_Partially, whatever type it started as, including
                 // Utility_And_Plugins.
-                if (CurrentState != ChekcForUpdatesFlowState.InstallingAppUpdates
+                if (CurrentState != CheckForUpdatesFlowState.InstallingAppUpdates
                    && (webUpdates.NewPlugins.Count > 0 || webUpdates.PluginUpdates.Count > 0)
                    && webUpdates.CorruptedPlugins.Count > 0)
                 {
@@ -1518,7 +1518,7 @@ namespace NGCheckForUpdates
                 {
                     if (Update_Type == AvailableUpdateType.Utility_And_Plugins)
                     {
-                        if (CurrentState == ChekcForUpdatesFlowState.InstallingAppUpdates)
+                        if (CurrentState == CheckForUpdatesFlowState.InstallingAppUpdates)
                         {
                             List<ScannerPlugInVersion> CombinedPluginList = new List<ScannerPlugInVersion>();
                             CombinedPluginList.AddRange(webUpdates.NewPlugins);
@@ -1544,11 +1544,11 @@ namespace NGCheckForUpdates
                             // handlers stay attached.
                             return;
                         }
-                        else if (CurrentState == ChekcForUpdatesFlowState.InstallingPlugInUpdates)
+                        else if (CurrentState == CheckForUpdatesFlowState.InstallingPlugInUpdates)
                         {
                             ApplicationManager.IsC4URunning = false;
                             SetUpdateStates(UpdateStates.Util_Plugin_Complete, 100, "");
-                            CurrentState = ChekcForUpdatesFlowState.Complete;
+                            CurrentState = CheckForUpdatesFlowState.Complete;
                             NGEvents.GetManager().InstallUpdateEvent -= chkUpdateInstallEventHandler;
                             NGEvents.GetManager().InstallUpdatesProgressEvent -= chkUpdateInstallProgressEventHandler;
                             // The history is updated only after a run that ended in completion,
@@ -1564,7 +1564,7 @@ namespace NGCheckForUpdates
                         System.Threading.Thread.Sleep(500);
                         ApplicationManager.IsC4URunning = false;
                         SetUpdateStates(UpdateStates.Util_Only_Complete, 100, "");
-                        CurrentState = ChekcForUpdatesFlowState.Complete;
+                        CurrentState = CheckForUpdatesFlowState.Complete;
                         NGEvents.GetManager().InstallUpdateEvent -= chkUpdateInstallEventHandler;
                         NGEvents.GetManager().InstallUpdatesProgressEvent -= chkUpdateInstallProgressEventHandler;
                         ApplicationManager.UpdateCheckForUpdateHistory(webUpdates);
@@ -1575,7 +1575,7 @@ namespace NGCheckForUpdates
                         System.Threading.Thread.Sleep(500);
                         ApplicationManager.IsC4URunning = false;
                         SetUpdateStates(UpdateStates.Plugins_Only_Complete, 100, "");
-                        CurrentState = ChekcForUpdatesFlowState.Complete;
+                        CurrentState = CheckForUpdatesFlowState.Complete;
                         NGEvents.GetManager().InstallUpdateEvent -= chkUpdateInstallEventHandler;
                         NGEvents.GetManager().InstallUpdatesProgressEvent -= chkUpdateInstallProgressEventHandler;
                         ApplicationManager.UpdateCheckForUpdateHistory(webUpdates);
@@ -1587,7 +1587,7 @@ namespace NGCheckForUpdates
                         System.Threading.Thread.Sleep(500);
                         ApplicationManager.IsC4URunning = false;
                         SetUpdateStates(UpdateStates.Plugins_Only_Complete_partially, 100, "");
-                        CurrentState = ChekcForUpdatesFlowState.Complete;
+                        CurrentState = CheckForUpdatesFlowState.Complete;
                         NGEvents.GetManager().InstallUpdateEvent -= chkUpdateInstallEventHandler;
                         NGEvents.GetManager().InstallUpdatesProgressEvent -= chkUpdateInstallProgressEventHandler;
                         ApplicationManager.UpdateCheckForUpdateHistory(webUpdates);
@@ -1606,13 +1606,13 @@ namespace NGCheckForUpdates
                         System.Threading.Thread.Sleep(500);
                         ApplicationManager.IsC4URunning = false;
                         SetUpdateStates(UpdateStates.Plugins_Only_Complete_partially, 100, "");
-                        CurrentState = ChekcForUpdatesFlowState.Complete;
+                        CurrentState = CheckForUpdatesFlowState.Complete;
                         NGEvents.GetManager().InstallUpdateEvent -= chkUpdateInstallEventHandler;
                         NGEvents.GetManager().InstallUpdatesProgressEvent -= chkUpdateInstallProgressEventHandler;
                         ApplicationManager.UpdateCheckForUpdateHistory(webUpdates);
 
                     }
-                    else if (CurrentState == ChekcForUpdatesFlowState.InstallingAppUpdates)
+                    else if (CurrentState == CheckForUpdatesFlowState.InstallingAppUpdates)
                     {
                         // A utility install error shows the error screen directly, without setting
                         // ErrorOccured or raising CheckForUpdatesInstallError.
@@ -1699,14 +1699,14 @@ namespace NGCheckForUpdates
             {
                 ApplicationManager.IsC4URunning = true;
                 SetUpdateStates(UpdateStates.Util_Plugin_Download_Util, 0, "");
-                CurrentState = ChekcForUpdatesFlowState.DownloadingAppUpdates;
+                CurrentState = CheckForUpdatesFlowState.DownloadingAppUpdates;
                 ApplicationManager.DownloadAppUpdatesAsync(webUpdates.ApplicationUpdates);
             }
             else if (Update_Type == AvailableUpdateType.Utility_Only)
             {
                 ApplicationManager.IsC4URunning = true;
                 SetUpdateStates(UpdateStates.Util_Only_Download, 0, "");
-                CurrentState = ChekcForUpdatesFlowState.DownloadingAppUpdates;
+                CurrentState = CheckForUpdatesFlowState.DownloadingAppUpdates;
                 ApplicationManager.DownloadAppUpdatesAsync(webUpdates.ApplicationUpdates);
             }
         }
