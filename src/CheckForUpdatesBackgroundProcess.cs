@@ -1378,14 +1378,11 @@ namespace NGCheckForUpdates
         public static string GetDownloadSize(decimal dlSize)
         {
             string SizeToDown;
-            decimal mbs;
-            mbs = 0;
             if (dlSize >= MB_LIMIT)
             {
                 // N1 gives one decimal and uses the current culture's separators, so 1572864 /
                 // 1048576 = 1.5 is shown as "1.5MB".
-                mbs = dlSize / MB_LIMIT;
-                SizeToDown = mbs.ToString("N1") + "MB";
+                SizeToDown = (dlSize / MB_LIMIT).ToString("N1") + "MB";
             }
             else if (dlSize >= KB_LIMIT)
             {
@@ -1411,23 +1408,18 @@ namespace NGCheckForUpdates
         {
             try
             {
-                int mins, secs;
                 // The cast applies before dividing, so fractions of a second are dropped: 125.7
                 // seconds gives 2 minutes 5 seconds, shown as "02" and "05". D2 pads to two digits
                 // but does not cap, so 100 minutes show as "100".
-                mins = (int)e.SecondsRemaining / 60;
-                secs = (int)e.SecondsRemaining % 60;
-                string SecRemString;
-                SecRemString = string.Format(NGCheckForUpdatesRes.MinRemaining, mins.ToString("D2"), secs.ToString("D2"));
+                int mins = (int)e.SecondsRemaining / 60;
+                int secs = (int)e.SecondsRemaining % 60;
+                string SecRemString = string.Format(NGCheckForUpdatesRes.MinRemaining, mins.ToString("D2"), secs.ToString("D2"));
 
-                string downSize;
-                string totDownSize;
-                downSize = GetDownloadSize(e.DownloadedSize);
-                totDownSize = GetDownloadSize(e.TotalSize);
-                string msgTodisp;
+                string downSize = GetDownloadSize(e.DownloadedSize);
+                string totDownSize = GetDownloadSize(e.TotalSize);
                 // Example: "512KB", the Of resource text, "1.5MB", then " >> " and the
                 // remaining-time text, all joined with single spaces.
-                msgTodisp = downSize + " " + NGCheckForUpdatesRes.Of + " " + totDownSize + " >> " + SecRemString;
+                string msgTodisp = downSize + " " + NGCheckForUpdatesRes.Of + " " + totDownSize + " >> " + SecRemString;
                 // Only the bar value and its text change here. The visibilities come from the
                 // download state set before the download began.
                 ProgressPercentageComplete = e.PercentComplete;
