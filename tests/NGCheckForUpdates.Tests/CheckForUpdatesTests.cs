@@ -394,7 +394,8 @@ namespace NGCheckForUpdates.Tests
         public void PendingPlugInsFromAnAutomaticDownloadAreInstalled()
         {
             List<ScannerPlugInVersion> pending = new List<ScannerPlugInVersion> { PlugIn("A") };
-            WaitForDownloadEvent(() => manager.DownloadPlugInsAsync(pending));
+            server.Gate.Reset();
+            WaitForDownloadEvent(() => manager.DownloadPlugInsAsync(pending), server.Gate.Set);
             CheckForUpdatesBackgroundProcess screen = Open(Updates(null, pending.ToArray()), pending);
             screen.SetPendingUpdateAvailable();
             screen.InstallPlugInUpdates();
