@@ -128,16 +128,19 @@ namespace NGCheckForUpdates.Tests
 
         /// <summary>
         /// Runs start and waits for the download event that follows, raised to a handler that
-        /// start may subscribe ahead of this one.
+        /// start may subscribe ahead of this one. The server holds its answers until this handler
+        /// is attached, so a quick download can't end before it.
         /// </summary>
-        private static void WaitForDownloadEvent(Action start, Action beforeServing = null)
+        private void WaitForDownloadEvent(Action start, Action beforeServing = null)
         {
             using (ManualResetEventSlim downloaded = new ManualResetEventSlim())
             {
                 EventHandler<WebDownloadStatusEventArgs> onDownload = (sender, e) => downloaded.Set();
+                server.Gate.Reset();
                 start();
                 NGEvents.GetManager().WebDownloadEvent += onDownload;
                 beforeServing?.Invoke();
+                server.Gate.Set();
                 Assert.True(downloaded.Wait(TimeSpan.FromSeconds(30)));
                 NGEvents.GetManager().WebDownloadEvent -= onDownload;
             }
@@ -330,12 +333,7 @@ namespace NGCheckForUpdates.Tests
         public void CanceledScreenIgnoresLaterDownloadEvents()
         {
             CheckForUpdatesBackgroundProcess screen = Open(Updates(null, PlugIn("A")));
-            server.Gate.Reset();
-            WaitForDownloadEvent(screen.StartDownload, () =>
-            {
-                screen.CancelCheckForUpdates();
-                server.Gate.Set();
-            });
+            WaitForDownloadEvent(screen.StartDownload, screen.CancelCheckForUpdates);
 
             Assert.Equal(NGCheckForUpdatesRes.DownloadingPlugIns, screen.UpdateStatusMessage);
             Assert.Equal(0, screen.ProgressPercentageComplete);
@@ -394,8 +392,7 @@ namespace NGCheckForUpdates.Tests
         public void PendingPlugInsFromAnAutomaticDownloadAreInstalled()
         {
             List<ScannerPlugInVersion> pending = new List<ScannerPlugInVersion> { PlugIn("A") };
-            server.Gate.Reset();
-            WaitForDownloadEvent(() => manager.DownloadPlugInsAsync(pending), server.Gate.Set);
+            WaitForDownloadEvent(() => manager.DownloadPlugInsAsync(pending));
             CheckForUpdatesBackgroundProcess screen = Open(Updates(null, pending.ToArray()), pending);
             screen.SetPendingUpdateAvailable();
             screen.InstallPlugInUpdates();
